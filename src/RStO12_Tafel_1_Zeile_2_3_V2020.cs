@@ -43,12 +43,6 @@ namespace Subassembly
                     needRecompile = true;
                 }
             }
-            else
-            {
-                // With no library and no template there is nothing to load, so the method stays
-                // null and every interface call below fails on Invoke.
-                return;
-            }
 
             if (needRecompile)
             {
