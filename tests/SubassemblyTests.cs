@@ -63,10 +63,11 @@ public class SubassemblyTests : IDisposable
         File.Delete(Template);
         Assert.Equal("Draw" + Values, Run("Draw").output.Trim());
 
-        WriteTemplate(original.Replace("methodName + \"", "\"changed \" + methodName + \""), 0);
+        string changed = original.Replace("methodName + \"", "\"changed \" + methodName + \"");
+        WriteTemplate(changed, 0);
         Assert.Equal("Draw" + Values, Run("Draw").output.Trim());
 
-        WriteTemplate(File.ReadAllText(Template), 1);
+        WriteTemplate(changed, 1);
         Assert.Equal("changed Draw" + Values, Run("Draw").output.Trim());
     }
 
