@@ -74,8 +74,8 @@ namespace Subassembly
         }
         private static void InitializeMethods(string dllFile)
         {
-            // Any load or lookup failure is swallowed, leaving the method fields or the instance
-            // null, so errors surface later as exceptions from the interface methods.
+            // Any load or lookup failure is rethrown from the static constructor, so callers see
+            // its real cause wrapped in a TypeInitializationException.
             try
             {
                 Assembly assembly = Assembly.LoadFrom(dllFile);
@@ -92,6 +92,7 @@ namespace Subassembly
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
