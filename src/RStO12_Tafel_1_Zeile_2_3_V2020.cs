@@ -74,26 +74,19 @@ namespace Subassembly
         }
         private static void InitializeMethods(string dllFile)
         {
-            // Any load or lookup failure is rethrown from the static constructor, so callers see
-            // its real cause wrapped in a TypeInitializationException.
-            try
-            {
-                Assembly assembly = Assembly.LoadFrom(dllFile);
-                // Passing true makes GetType throw when the type is absent rather than return
-                // null.
-                Type type = assembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_1_Zeile_2_3_V2020", true);
-                _DrawMethod = type.GetMethod("Draw");
-                _GetLogicalNamesMethod = type.GetMethod("GetLogicalNames");
-                _GetInputParametersMethod = type.GetMethod("GetInputParameters");
-                _GetOutputParametersMethod = type.GetMethod("GetOutputParameters");
+            // Any load or lookup failure leaves the static constructor, so callers see its real
+            // cause wrapped in a TypeInitializationException.
+            Assembly assembly = Assembly.LoadFrom(dllFile);
+            // Passing true makes GetType throw when the type is absent rather than return
+            // null.
+            Type type = assembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_1_Zeile_2_3_V2020", true);
+            _DrawMethod = type.GetMethod("Draw");
+            _GetLogicalNamesMethod = type.GetMethod("GetLogicalNames");
+            _GetInputParametersMethod = type.GetMethod("GetInputParameters");
+            _GetOutputParametersMethod = type.GetMethod("GetOutputParameters");
 
-                //This is the instance of the subassembly class.
-                _subassemblyProxy = Activator.CreateInstance(type);
-            }
-            catch (Exception ex)
-            {
-                throw;
-            }
+            //This is the instance of the subassembly class.
+            _subassemblyProxy = Activator.CreateInstance(type);
         }
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
         {
