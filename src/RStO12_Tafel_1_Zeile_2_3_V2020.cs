@@ -90,7 +90,7 @@ namespace Subassembly
         }
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
         {
-            // The third argument keeps the compiler's temporary files instead of deleting them.
+            // The third argument asks for debug information beside the library.
             CompilerParameters cpar = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
 
             cpar.GenerateExecutable = false;
